@@ -385,9 +385,9 @@ namespace Simple_NFC_Demo
 			string str = null;
 			for (int i = 0; i < count; i++)
 			{
-				// Only bytes 0x22 to 0x7E print as themselves. All others, including space and
-				// 0x21, print as a bullet.
-				if (Data[index + i] > 0x21 && Data[index + i] < 0x7F)
+				// Only the visible bytes 0x21 to 0x7E print as themselves. All others, including
+				// space, print as a bullet.
+				if (Data[index + i] >= 0x21 && Data[index + i] < 0x7F)
 					str += System.Text.Encoding.UTF8.GetString( Data, index + i, 1 );
 				else
 					str += "•";
