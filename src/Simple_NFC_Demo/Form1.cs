@@ -632,12 +632,10 @@ namespace Simple_NFC_Demo
 			if (Key.GetValue(ValueName) != null)
 				RetVal=Key.GetValue(ValueName).ToString();
 			else
-				return "";
+				RetVal = "";
 			
-			if ( RetVal == "" )
-				return "";
-				
-			if ( Key.GetValueKind( ValueName ) != RegistryValueKind.String )
+			// The key is closed on every path, so that a later lookup reads it anew
+			if ( RetVal != "" && Key.GetValueKind( ValueName ) != RegistryValueKind.String )
 				RetVal = "";
 			
 			Key.Close();
