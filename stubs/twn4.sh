@@ -11,9 +11,14 @@ stubs=$(cd "$(dirname "$0")" && pwd)
 usbser=registry/LocalMachine/system/currentcontrolset/services/usbser
 device='USB\VID_09D8&amp;PID_0420\STANDIN'
 
-values() {	# values() FOLDER NAME VALUE: a key holding one string value
+values() {	# values FOLDER [NAME VALUE]: the key, holding one string value or none, written whole
 	mkdir -p "$1"
-	printf '<values>\n<value name="%s"\ntype="string">%s</value>\n</values>\n' "$2" "$3" >"$1/values.xml"
+	{
+		echo '<values>'
+		[ $# -lt 3 ] || printf '<value name="%s"\ntype="string">%s</value>\n' "$2" "$3"
+		echo '</values>'
+	} >"$1/values.new"
+	mv "$1/values.new" "$1/values.xml"
 }
 
 plug() {
@@ -21,14 +26,13 @@ plug() {
 	socat pty,link=COM7,raw,echo=0 EXEC:"mono twn4reader.exe ${1:-}" </dev/null >/dev/null 2>>phone.log &
 	echo $! >socat.pid
 	while [ ! -e COM7 ]; do sleep 0.1; done
-	# The key appears whole, so the program never reads it half written
-	values new/enum 0 "$device"
-	mv new/enum "$usbser/enum"
+	values "$usbser/enum" 0 "$device"
 }
 
 unplug() {
 	cd "$TWN4_DIR"
-	rm -rf "$usbser/enum"
+	# As on Windows, the driver's Enum key stays without the device's value
+	values "$usbser/enum"
 	kill "$(cat socat.pid)" 2>/dev/null || true
 	while [ -e COM7 ]; do sleep 0.1; done
 }
@@ -43,7 +47,6 @@ unplug) unplug ;;
 	gcc -shared -fPIC -o "$TWN4_DIR/twn4shim.so" "$stubs/twn4shim.c" -ldl
 	mcs -nologo -out:"$TWN4_DIR/twn4reader.exe" "$stubs/Twn4Reader.cs"
 	values "$TWN4_DIR/registry/LocalMachine/system/currentcontrolset/enum/usb/vid_09d8&pid_0420/standin/device parameters" PortName COM7
-	mkdir -p "$TWN4_DIR/$usbser"
 	export MONO_REGISTRY_PATH=$TWN4_DIR/registry LD_PRELOAD=$TWN4_DIR/twn4shim.so TWN4_STUB=$stubs/twn4.sh
 	plug "${TWN4_PHONE:-}"
 	trap unplug EXIT
