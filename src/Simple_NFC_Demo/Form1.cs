@@ -57,9 +57,9 @@ namespace Simple_NFC_Demo
 
 		private void btnChangeMessage_Click(object sender, EventArgs e)
 		{
-			// Cleared so the Add helpers build a fresh array instead of appending to the old
-			// message.
-			Message = null;
+			// Built in a fresh array and swapped in whole at the end, so the worker never sends a
+			// half-built message and a refused text keeps the old one.
+			byte[] NewMessage = null;
 
 			// Create message
 			byte header = 0xD1;
@@ -68,14 +68,20 @@ namespace Simple_NFC_Demo
 			TSNEPCMD type = (TSNEPCMD)cbURIType.SelectedItem;
 			IDCode[0] = System.Convert.ToByte( type.Token );
 			IDCode = AddByteArray( IDCode, System.Text.Encoding.UTF8.GetBytes( txtURIString.Text ) );
-			Message = AddByte2Array( Message, header );
-			Message = AddByte2Array( Message, Convert.ToByte( typefield.Length ) );
-			// The payload length must fit one byte, because Convert.ToByte throws
-			// OverflowException above 255. A MaxLength of 254 plus the ID byte gives 255 for ASCII
-			// text, but UTF-8 uses several bytes for non-ASCII characters.
-			Message = AddByte2Array( Message, Convert.ToByte( IDCode.Length ) );
-			Message = AddByteArray( Message, typefield );
-			Message = AddByteArray( Message, IDCode );
+			NewMessage = AddByte2Array( NewMessage, header );
+			NewMessage = AddByte2Array( NewMessage, Convert.ToByte( typefield.Length ) );
+			// The payload length must fit one byte. A MaxLength of 254 plus the ID byte gives 255
+			// for ASCII text, but UTF-8 uses several bytes for non-ASCII characters, so a longer
+			// payload is refused.
+			if ( IDCode.Length > 255 )
+			{
+				Logger.WriteLine( "Error: URI too long, message not changed" );
+				return;
+			}
+			NewMessage = AddByte2Array( NewMessage, Convert.ToByte( IDCode.Length ) );
+			NewMessage = AddByteArray( NewMessage, typefield );
+			NewMessage = AddByteArray( NewMessage, IDCode );
+			Message = NewMessage;
 			txtCurentString.Text = txtURIString.Text;
 			txtCurrentURItype.Text = type.Name;
 			Logger.WriteLine( "Message changed" );

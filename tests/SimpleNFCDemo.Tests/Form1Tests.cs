@@ -78,8 +78,17 @@ namespace SimpleNFCDemo.Tests
 			Assert.Equal( "example.org/café", Form.Controls["txtCurentString"].Text );
 			Assert.Contains( "Message changed", Log() );
 			// "example.org/café" is 17 bytes in UTF-8
-			Assert.True( WaitFor( () => PhoneLog().Contains(
-				"phone received: D1 01 12 55 04 65 78 61 6D 70 6C 65 2E 6F 72 67 2F 63 61 66 C3 A9" ), 15 ), PhoneLog() );
+			string record = "phone received: D1 01 12 55 04 65 78 61 6D 70 6C 65 2E 6F 72 67 2F 63 61 66 C3 A9";
+			Assert.True( WaitFor( () => PhoneLog().Contains( record ), 15 ), PhoneLog() );
+
+			// 200 characters fit the text box, but their 400 UTF-8 bytes don't fit the record:
+			// refused, and the phone still gets the whole previous message
+			int before = PhoneLog().Length;
+			Form.Controls["txtURIString"].Text = new string( 'é', 200 );
+			((Button)Form.Controls["btnChangeMessage"]).PerformClick();
+			Assert.Contains( "Error: URI too long, message not changed", Log() );
+			Assert.Equal( "example.org/café", Form.Controls["txtCurentString"].Text );
+			Assert.True( WaitFor( () => PhoneLog().Substring( before ).Contains( record ), 15 ), PhoneLog() );
 		}
 
 		[Fact]
