@@ -111,10 +111,10 @@ namespace Simple_NFC_Demo
 
 			// Give the Android device some time to establish  the SNEP connection.
 			DateTime now = DateTime.Now;
-			// Polls until the state reaches 2. TimeSpan(days, hours, minutes, seconds) makes this
-			// limit 500 seconds.
+			// Polls until the state reaches 2, for at most 500 milliseconds; a device that is still
+			// in range is found again on the next pass.
 			while (SNEP_GetConnectionState() < 2)
-				if ( ( DateTime.Now - now ) > new System.TimeSpan(0,0,0,500) )
+				if ( ( DateTime.Now - now ) > new System.TimeSpan(0,0,0,0,500) )
 					return;
 
 			Logger.WriteLine("Device found and connected");
