@@ -283,8 +283,6 @@ namespace Simple_NFC_Demo
 			byte[] Fragment = null;
 			byte[] Message = null;
 
-			Message = null;
-
 			// A failed test means nothing is pending and gives null.
 			if ( !TestMessage( out MessageLength ) )
 				return null;
@@ -313,11 +311,9 @@ namespace Simple_NFC_Demo
 					}
 				} while (BytesInFragment == 0);
 
-				int BytesRequested = BytesInFragment;
+				Logger.Write( "TX " + BytesInFragment.ToString() + " Bytes: ");
 
-				Logger.Write( "TX " + BytesRequested.ToString() + " Bytes: ");
-
-				if ( !ReceiveMessageFragment( Convert.ToUInt16( BytesRequested ), out Fragment ) )
+				if ( !ReceiveMessageFragment( Convert.ToUInt16( BytesInFragment ), out Fragment ) )
 				{
 					Logger.WriteLine("Receiving message failed");
 					return null;
@@ -326,7 +322,7 @@ namespace Simple_NFC_Demo
 				Message = AddByteArray( Message, Fragment );
 				// Counts down by the size asked for, not by the bytes returned. For example, a
 				// total of 40 with fragments of 32 and 8 leaves 8, then 0, and the loop ends.
-				MessageLength -= BytesRequested;
+				MessageLength -= BytesInFragment;
 
 				Logger.WriteLine("OK, " + MessageLength.ToString() + " Bytes remaining");
 			}
