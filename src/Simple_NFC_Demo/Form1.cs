@@ -743,10 +743,7 @@ namespace Simple_NFC_Demo
 		{
 			// When Source is null, Add itself is returned, not a copy.
 			if  (Source == null)
-			{
-				Source = Add;
-				return Source;
-			}
+				return Add;
 
 			byte[] NewSource = new byte[Source.Length + Add.Length];
 			for (int i = 0; i < Source.Length; i++)
